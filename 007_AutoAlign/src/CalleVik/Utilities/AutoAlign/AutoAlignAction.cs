@@ -223,7 +223,7 @@ namespace CalleVik.Utilities.AutoAlign {
             {
                 foreach (AlignItem item in alignItems)
                 {
-                    if (item.isMemberId(eId))
+                    if (item.HasId(eId))
                     {
                         if (!dbis.Contains(item))
                         {
@@ -243,7 +243,7 @@ namespace CalleVik.Utilities.AutoAlign {
         public void regenBoundItems()
         {
             foreach (AlignItem item in alignItems) {
-                item.GetBoundBoxs(tr,this);
+                item.regenBoundBox(tr,this);
             }
         }
         /// <summary>

@@ -175,7 +175,7 @@ namespace CalleVik.Utilities.AutoAlign
                                 bool runAlign = true;
                                 // The chosen keyword becomes the default for the next prompt.
                                 _optDefault = promptResult.StringResult;
-                                autoAlignAction.A(transaction, _optDefault);
+                                autoAlignAction.setTransParent(transaction, _optDefault);
                                 if (string.Compare(promptResult.StringResult, "pattern", ignoreCase: true) == 0)
                                 {
                                     // Pattern replaces the working set with the groups read from
