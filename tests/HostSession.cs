@@ -41,14 +41,21 @@ namespace AutoAlign.Tests
         /// <summary>Everything the host printed so far.</summary>
         public string Output => output.ToString();
 
-        /// <summary>Runs a command that prints an id (RECTANG, INSERT, GROUP) and returns that id.</summary>
-        public string Id(string command)
+        /// <summary>Runs one command line and returns what it printed, up to the next prompt.</summary>
+        public string Do(string command)
         {
             int from = output.Length;
             process.StandardInput.WriteLine(command);
             ReadToPrompt(from);
-            return Regex.Matches(output.ToString(from, output.Length - from), @"^\d+$", RegexOptions.Multiline).Last().Value;
+            return output.ToString(from, output.Length - from);
         }
+
+        /// <summary>Runs a command that prints an id (RECTANG, INSERT, GROUP) and returns that id.</summary>
+        public string Id(string command) => Regex.Matches(Do(command), @"^\d+$", RegexOptions.Multiline).Last().Value;
+
+        /// <summary>Draws the three rectangles that the jobs' examples use: a, b and c.</summary>
+        public (string A, string B, string C) DrawAbc()
+            => (Id("RECTANG 0,0 10,5"), Id("RECTANG 20,10 26,14"), Id("RECTANG 3,20 8,30"));
 
         /// <summary>Types the lines, ends the input and returns all that the host printed.</summary>
         public string Finish(params string[] lines)

@@ -844,7 +844,7 @@ namespace CalleVik.Utilities.AutoAlign {
 
             double totalHeigh = 0;
             AlignItem forner = null;
-            Extents3d tmpEx = new Extents3d();
+            Extents3d tmpEx = alignItems[0].BoundBox;
             SortV();
             foreach (AlignItem item in alignItems)
             {
@@ -894,7 +894,7 @@ namespace CalleVik.Utilities.AutoAlign {
             //横向平均
             double totalWidth = 0;
             AlignItem forner = null;
-            Extents3d tmpEx = new Extents3d();
+            Extents3d tmpEx = alignItems[0].BoundBox;
             SortH();
             foreach (AlignItem item in alignItems)
             {
