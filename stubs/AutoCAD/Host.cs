@@ -41,7 +41,11 @@ namespace Autodesk.AutoCAD
             // Installed modules load before the plug-in, from the host's own folder.
             foreach (string module in args.Skip(1))
                 NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, module));
-            Load(Assembly.LoadFrom(Path.GetFullPath(args[0])));
+            Assembly plugin = Assembly.LoadFrom(Path.GetFullPath(args[0]));
+            // As on Windows, a native library that the plug-in imports is looked for in the host's folder first.
+            NativeLibrary.SetDllImportResolver(plugin, (name, assembly, searchPath) =>
+                NativeLibrary.TryLoad(Path.Combine(AppContext.BaseDirectory, name), out IntPtr handle) ? handle : IntPtr.Zero);
+            Load(plugin);
             while (true)
             {
                 Write(atLineStart ? "Command: " : "\nCommand: ");
