@@ -71,7 +71,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public abstract class Entity : DBObject
     {
         public ObjectId LayerId { get; set; }
-        public bool Visible { get; set; } = true;
+        public bool Visible { get; } = true;
 
         /// <summary>World box of the geometry; an entity with no geometry throws, as AutoCAD does.</summary>
         public virtual Extents3d GeometricExtents => throw new InvalidOperationException("eNullExtents");
@@ -184,7 +184,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal Database Database;
 
-        public ObjectId BlockTableRecord { get; internal set; }
+        public ObjectId BlockTableRecord { get; }
         public Matrix3d BlockTransform { get; private set; } = Matrix3d.Identity;
         public AttributeCollection AttributeCollection { get; } = new AttributeCollection();
 
@@ -229,13 +229,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class AttributeDefinition : Entity
     {
-        public bool Constant { get; set; }
-        public bool Invisible { get; set; }
+        public bool Constant { get; }
+        public bool Invisible { get; }
     }
 
     public class AttributeReference : Entity
     {
-        public bool Invisible { get; set; }
+        public bool Invisible { get; }
     }
 
     /// <summary>Nothing in the stand-in host draws dimensions; their block is their own geometry.</summary>
