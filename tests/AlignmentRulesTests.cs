@@ -61,6 +61,18 @@ namespace AutoAlign.Tests
         }
 
         [Fact]
+        public void InAUcsTurned90DegreesTheReferenceStays()
+        {
+            using var host = new HostSession(HostSession.AutoAlign);
+            var (a, b, c) = host.DrawAbc();
+            host.Do("UCS 90");
+            host.Finish("AUTOALIGN", "Top", a, $"{b} {c}", "Exit", "LIST");
+            Assert.Equal("(0,0,0)-(10,5,0)", host.Extents(a));
+            Assert.Equal("(0,10,0)-(6,14,0)", host.Extents(b));
+            Assert.Equal("(0,20,0)-(5,30,0)", host.Extents(c));
+        }
+
+        [Fact]
         public void EqualSpacingOfOneObjectMovesNothing()
         {
             using var host = new HostSession(HostSession.AutoAlign);

@@ -154,15 +154,16 @@ namespace CalleVik.Utilities.AutoAlign {
         }
 
         /// <summary>
-        /// Uses the entity's raw world Bounds, with no UCS transform and no group expansion, unlike
-        /// appendIds. Bounds.Value throws if the entity has no bounds.
+        /// Measures the entity by GetBoundBox, in the current UCS, as appendIds does, but with no
+        /// group expansion.
         /// </summary>
         public void appendId(ObjectId eid)
         {
             Entity entity = tr.GetObject(eid, OpenMode.ForRead) as Entity;           
-            if (entity != null)
+            Extents3d exts = new Extents3d();
+            if (entity != null && GetBoundBox(entity, ref exts))
             {
-                alignItems.Add(new AlignItem(eid, entity.Bounds.Value));
+                alignItems.Add(new AlignItem(eid, exts));
             }
         }
         /// <summary>
