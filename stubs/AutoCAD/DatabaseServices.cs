@@ -76,7 +76,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>World box of the geometry; an entity with no geometry throws, as AutoCAD does.</summary>
         public virtual Extents3d GeometricExtents => throw new InvalidOperationException("eNullExtents");
 
-        public Extents3d? Bounds
+        internal Extents3d? Bounds
         {
             get
             {
