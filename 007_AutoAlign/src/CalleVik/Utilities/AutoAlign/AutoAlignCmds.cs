@@ -214,9 +214,13 @@ namespace CalleVik.Utilities.AutoAlign
                                                         Entity entity2 = transaction.GetObject(objectId2, OpenMode.ForRead) as Entity;
                                                         if (autoAlignAction.GetBoundBox(entity2, ref boundbox))
                                                         {
-                                                            // The group's extents grow to the union of its
+                                                            // The first member's box starts the group's
+                                                            // extents, which then grow to the union of its
                                                             // members' bounding boxes.
-                                                            extents.AddExtents(boundbox);
+                                                            if (objectIdCollection.Count == 1)
+                                                                extents = boundbox;
+                                                            else
+                                                                extents.AddExtents(boundbox);
                                                         }
                                                     }
                                                 }
