@@ -75,14 +75,15 @@ namespace EmbeddedResources
 			{
 				// Extract the Dll resource as a stream
 
-				Stream syncStream =
-					currentAssembly.GetManifestResourceStream(name);
+				using (Stream syncStream =
+					currentAssembly.GetManifestResourceStream(name))
+				{
+					// Read the payload and load the bytes into an assembly
 
-				// Read the payload and load the bytes into an assembly
+					byte[] bytes = ResourceReader.ReadPayload(97L, syncStream);
 
-				byte[] bytes = ResourceReader.ReadPayload(97L, syncStream);
-
-				return Assembly.Load(bytes);
+					return Assembly.Load(bytes);
+				}
 			}
 
 			return null;

@@ -70,8 +70,8 @@ namespace CalleVik.Utilities.AutoAlign
                 case "左侧对齐": _align = AlignMode.Left; break;
                 case "中间对齐": _align = AlignMode.Middle; break;
                 case "右侧对齐": _align = AlignMode.Right; break;
-                case "水平等间距": _align = AlignMode.EqualVertical; break;
-                case "垂直等间距": _align = AlignMode.EqualHorizontal; break;
+                case "水平等间距": _align = AlignMode.EqualHorizontal; break;
+                case "垂直等间距": _align = AlignMode.EqualVertical; break;
                 default: break;
             }
         }

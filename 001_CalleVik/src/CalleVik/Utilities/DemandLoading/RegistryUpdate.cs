@@ -202,20 +202,26 @@ namespace CalleVik.Utilities.DemandLoading
 			{
 				RegistryKey baseKey = (currentUserOnly? Registry.CurrentUser : Registry.LocalMachine);
 
-				// Only the inner key is opened for writing, which is all the deletion needs.
-				RegistryKey mkey = baseKey.OpenSubKey(HostApplicationServices.Current.UserRegistryProductRootKey).OpenSubKey(StringTable.Lookup(1), true);
+				// Only the inner key is opened for writing, which is all the deletion needs. Both keys
+				// are closed, whether or not the deletion throws.
+				using (RegistryKey baseMkey = baseKey.OpenSubKey(HostApplicationServices.Current.UserRegistryProductRootKey))
+				{
+					RegistryKey mkey = baseMkey.OpenSubKey(StringTable.Lookup(1), true);
+					try
+					{
+						// Delete our assembly config
 
-				// Delete our assembly config
-
-				mkey.DeleteSubKeyTree(Assembly.GetExecutingAssembly().GetName().Name);
-
-				mkey.Close();
+						mkey.DeleteSubKeyTree(Assembly.GetExecutingAssembly().GetName().Name);
+					}
+					finally
+					{
+						mkey.Close();
+					}
+				}
 			}
 			catch
 			{
-				// Fail silently - if the DeleteSubKeyTree() it inside a "using"
-				// we get an exception during dispose (suppresed by the "using")
-				// and the subkey doesn't get deleted
+				// Fail silently, as when there is no entry to delete
 			}
 		}
 	}
