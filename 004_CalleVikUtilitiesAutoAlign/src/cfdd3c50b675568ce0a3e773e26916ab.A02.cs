@@ -170,12 +170,13 @@ namespace CalleVik.Utilities.AutoAlign
         // 追加ObjectId到对齐列表
         public void appendId(ObjectId eid)
         {
-            // Uses the raw world-space Bounds, unlike appendIds, which uses UCS boxes. Items added
-            // here are therefore not in the same coordinates as the rest.
+            // Measures the entity by GetBoundBox, in UCS as appendIds does, but with no group
+            // expansion.
             Entity ent = _tr.GetObject(eid, OpenMode.ForRead) as Entity;
-            if (ent != null)
+            Extents3d boundBox = new Extents3d();
+            if (ent != null && GetBoundBox(ent, ref boundBox))
             {
-                _alignItems.Add(new AlignItem(eid, ent.Bounds.Value));
+                _alignItems.Add(new AlignItem(eid, boundBox));
             }
         }
 
