@@ -9,7 +9,7 @@ namespace CalleVik.Utilities.AutoAlign
 
 		public static bool Loaded_iDwgBlock()
 		{
-			string text = "KERNEL32.DLL";
+			string text = IDwgBlockModuleName;
 			IntPtr moduleHandle = AutoAlignUtils.GetModuleHandle(text);
 
 			return moduleHandle != IntPtr.Zero;
