@@ -2,7 +2,7 @@ using Xunit;
 
 namespace AutoAlign.Tests
 {
-    /// <summary>The rules that the 007 plug-in's alignments rest on: items, layers, blocks, the UCS.</summary>
+    /// <summary>The rules that the AutoAlign plug-in's alignments rest on: items, layers, blocks, the UCS.</summary>
     public class AlignmentRulesTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace AutoAlign.Tests
 {
-    /// <summary>The 007 plug-in's AUTOALIGN and AUTOALIGN1: each option moves the selection as its name says.</summary>
+    /// <summary>The AutoAlign plug-in's AUTOALIGN and AUTOALIGN1: each option moves the selection as its name says.</summary>
     public class AutoAlignTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace AutoAlign.Tests
 {
-    /// <summary>The 001 plug-in's AUTOALIGN (REMAAG is in HostTests).</summary>
+    /// <summary>The CalleVik plug-in's AUTOALIGN (REMAAG is in HostTests).</summary>
     public class CalleVikTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace AutoAlign.Tests
 {
-    /// <summary>The 007 plug-in's AUTOALIGN options mOve and Undo, and what a transaction left without Commit leaves.</summary>
+    /// <summary>The AutoAlign plug-in's AUTOALIGN options mOve and Undo, and what a transaction left without Commit leaves.</summary>
     public class MoveAndUndoTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AutoAlign.Tests
 {
-    /// <summary>The 007 plug-in's AUTOALIGN option Pattern: groups from the pattern-finder module's result file.</summary>
+    /// <summary>The AutoAlign plug-in's AUTOALIGN option Pattern: groups from the pattern-finder module's result file.</summary>
     public sealed class PatternTests : IDisposable
     {
         private const string Module = "IDWGBLOCK2025X.ARX";

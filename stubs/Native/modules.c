@@ -1,6 +1,6 @@
 /*
- * Stand-in for two Windows-only native modules that the 007 plug-in calls through DllImport. It is
- * built once and placed beside the stand-in host under both file names:
+ * Stand-in for two Windows-only native modules that the AutoAlign plug-in calls through DllImport.
+ * It is built once and placed beside the stand-in host under both file names:
  * - KERNEL32.DLL: GetModuleHandle (and GetModuleHandleW) tells whether a module of that file name
  *   is already loaded in the process; it never loads one.
  * - IDWGBLOCK2025X.ARX: a plain stand-in for the pattern-finder module's selectSimilarPattern. It
