@@ -31,7 +31,7 @@ namespace CalleVik.Utilities.AutoAlign {
         {
             this.tr = tr;
             curUCS = ucsMat;
-            getOption(option);
+            setOption(option);
         }
         /// <summary>
         /// Orders items by ascending top edge (UCS Y). RunEqualVer depends on this order, and ties
@@ -84,21 +84,21 @@ namespace CalleVik.Utilities.AutoAlign {
             bool isgroup = false;
             foreach (ObjectId gId in entity.GetPersistentReactorIds())
             {
-                DBObject tdo = tr.GetObject(gId, OpenMode.ForRead);
-                if (tdo is Group)
+                DBObject reactor = tr.GetObject(gId, OpenMode.ForRead);
+                if (reactor is Group)
                 {
                     isgroup = true;
-                    foreach (ObjectId id in (tdo as Group).GetAllEntityIds())
+                    foreach (ObjectId id in (reactor as Group).GetAllEntityIds())
                     {
                         if (!groupMemberids.Contains(id))
                         {
-                            int ir = groupMemberids.Add(id);
+                            groupMemberids.Add(id);
                             Extents3d ext = new Extents3d();
                             Entity en = tr.GetObject(id, OpenMode.ForRead) as Entity;
                             if (GetBoundBox(en, ref ext))
                             {
                                 exts.AddExtents(ext);
-                                bool rm = getGroupMember(en, ref groupMemberids,ref exts);
+                                getGroupMember(en, ref groupMemberids,ref exts);
                             }
                         }
                     }
@@ -111,7 +111,7 @@ namespace CalleVik.Utilities.AutoAlign {
         /// An option string not listed here leaves alignmentMethod unchanged. For a new instance
         /// that is the first enum value, top.
         /// </summary>
-        private void getOption(string option)
+        private void setOption(string option)
         {
             switch (option)
             {
@@ -147,10 +147,10 @@ namespace CalleVik.Utilities.AutoAlign {
         /// Lets one instance be reused with a new transaction and option while keeping its items
         /// and UCS.
         /// </summary>
-        internal void setTransParent(Transaction ntr, string option)
+        internal void Reinitialize(Transaction ntr, string option)
         {
             tr = ntr;
-            getOption(option);
+            setOption(option);
         }
 
         /// <summary>
@@ -174,22 +174,22 @@ namespace CalleVik.Utilities.AutoAlign {
         public void appendIds(List<ObjectId> ids)
         {
             alignItems.Clear();
-            ObjectIdCollection experids = new ObjectIdCollection();
+            ObjectIdCollection checkedIds = new ObjectIdCollection();
             for (int i = 0; i < ids.Count; i++)
             {
                 Extents3d exts = new Extents3d();
                 ObjectId eid = ids[i];
-                if (!experids.Contains(eid))
+                if (!checkedIds.Contains(eid))
                 {
                     Entity entity = tr.GetObject(eid, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(entity, ref exts)) {
                         ObjectIdCollection groupMemberids = new ObjectIdCollection();
                         if (getGroupMember(entity, ref groupMemberids, ref exts))
                         {
-                            foreach (ObjectId idstmp in groupMemberids)
+                            foreach (ObjectId memberId in groupMemberids)
                             {
                                 
-                                experids.Add(idstmp);
+                                checkedIds.Add(memberId);
                             }
                             alignItems.Add(new AlignItem(groupMemberids, exts));
                         }
@@ -219,22 +219,22 @@ namespace CalleVik.Utilities.AutoAlign {
         /// </summary>
         public List<AlignItem> getAlignItems(ObjectId[] ssIds)
         {
-            List<AlignItem> dbis = new List<AlignItem>();
+            List<AlignItem> selectedItems = new List<AlignItem>();
             foreach (ObjectId eId in ssIds)
             {
                 foreach (AlignItem item in alignItems)
                 {
                     if (item.HasId(eId))
                     {
-                        if (!dbis.Contains(item))
+                        if (!selectedItems.Contains(item))
                         {
-                            dbis.Add(item);
+                            selectedItems.Add(item);
                             break;
                         }
                     }
                 }                
             }
-            return dbis;
+            return selectedItems;
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace CalleVik.Utilities.AutoAlign {
             pl.AddVertexAt(0, new Point2d(ext.MaxPoint.X, ext.MaxPoint.Y), 0, 0, 0);
             pl.AddVertexAt(0, new Point2d(ext.MaxPoint.X, ext.MinPoint.Y), 0, 0, 0);
             pl.Closed = true;          
-            var tmpm =  (tr.GetObject(ownerId, OpenMode.ForWrite) as BlockTableRecord).AppendEntity(pl);
+            (tr.GetObject(ownerId, OpenMode.ForWrite) as BlockTableRecord).AppendEntity(pl);
             tr.AddNewlyCreatedDBObject(pl, true);
         }
         /// <summary>
@@ -428,8 +428,7 @@ namespace CalleVik.Utilities.AutoAlign {
         // Internal function to determine if an Extents3d is effectively empty
         protected bool _isEmptyExt(ref Extents3d ext)
         {
-            Point3d pt = ext.MinPoint;
-            return (pt.DistanceTo(ext.MaxPoint) < Tolerance.Global.EqualPoint);
+            return ext.MinPoint.DistanceTo(ext.MaxPoint) < Tolerance.Global.EqualPoint;
         }
 
         /// <summary>
@@ -439,7 +438,6 @@ namespace CalleVik.Utilities.AutoAlign {
         /// </summary>
         public bool GetBoundBox(Entity dbEnt, ref Extents3d boundBox)
         {
-            Matrix3d mat;
             if (dbEnt is BlockReference)
             {
                 Matrix3d idt = Matrix3d.Identity;
@@ -449,8 +447,7 @@ namespace CalleVik.Utilities.AutoAlign {
             {
               boundBox = dbEnt.GeometricExtents;
             }
-            mat = (curUCS).Inverse();
-            boundBox.TransformBy(mat);
+            boundBox.TransformBy(curUCS.Inverse());
             return true;
         }
         
@@ -575,10 +572,8 @@ namespace CalleVik.Utilities.AutoAlign {
                     Entity entity = tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(entity, ref boundBox))
                     {
-                        Point3d point = boundBox.MinPoint;
-                        MinPointX = point.X;
-                        point = boundBox.MaxPoint;
-                        MaxPointX = point.X;
+                        MinPointX = boundBox.MinPoint.X;
+                        MaxPointX = boundBox.MaxPoint.X;
                     }
                 }
             }
@@ -587,17 +582,13 @@ namespace CalleVik.Utilities.AutoAlign {
                 //没有基准线计算对齐边界线
                 foreach (AlignItem item in alignItems)
                 {
-                    Point3d point = item.BoundBox.MinPoint;
-                    if (point.X < MinPointX)
+                    if (item.BoundBox.MinPoint.X < MinPointX)
                     {
-                        point = item.BoundBox.MinPoint;
-                        MinPointX = point.X;
+                        MinPointX = item.BoundBox.MinPoint.X;
                     }
-                    point = item.BoundBox.MaxPoint;
-                    if (point.X > MaxPointX)
+                    if (item.BoundBox.MaxPoint.X > MaxPointX)
                     {
-                        point = item.BoundBox.MaxPoint;
-                        MaxPointX = point.X;
+                        MaxPointX = item.BoundBox.MaxPoint.X;
                     }
                 }
                 
@@ -605,12 +596,9 @@ namespace CalleVik.Utilities.AutoAlign {
             double middleX = (MaxPointX + MinPointX) / 2;
             foreach (AlignItem item in alignItems)
             {
-                Point3d point = item.BoundBox.MaxPoint;
-                var x = point.X;
-                point = item.BoundBox.MinPoint;
                 // Example: a target centre of 5 and an item spanning 2..4 (centre 3) give a shift
                 // of +2 in X.
-                Matrix3d m = Matrix3d.Displacement(new Vector3d(middleX - (x + point.X) / 2, 0, 0).TransformBy(curUCS));
+                Matrix3d m = Matrix3d.Displacement(new Vector3d(middleX - (item.BoundBox.MaxPoint.X + item.BoundBox.MinPoint.X) / 2, 0, 0).TransformBy(curUCS));
                 foreach (ObjectId id in item.ObjectIds)
                 {
                     var entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
@@ -843,20 +831,20 @@ namespace CalleVik.Utilities.AutoAlign {
         {
             //纵向平均
 
-            double totalHeigh = 0;
-            AlignItem forner = null;
-            Extents3d tmpEx = alignItems[0].BoundBox;
+            double totalHeight = 0;
+            AlignItem preItem = null;
+            Extents3d outerExt = alignItems[0].BoundBox;
             SortV();
             foreach (AlignItem item in alignItems)
             {
-                totalHeigh += item.BoundBox.MaxPoint.Y - item.BoundBox.MinPoint.Y;
-                tmpEx.AddExtents(item.BoundBox);
+                totalHeight += item.BoundBox.MaxPoint.Y - item.BoundBox.MinPoint.Y;
+                outerExt.AddExtents(item.BoundBox);
             }
-            double holeHeigh = tmpEx.MaxPoint.Y - tmpEx.MinPoint.Y;
+            double outerHeight = outerExt.MaxPoint.Y - outerExt.MinPoint.Y;
             // The gap equals the overall span minus the summed heights, divided by Count-1.
             // Example: boxes at 0..2, 3..5 and 8..10 give a span of 10, heights summing to 6, and
             // a gap of 2.
-            double currentHeigh = 0, outstr= (holeHeigh - totalHeigh)/(alignItems.Count-1);
+            double currentHeight = 0, unitSpace= (outerHeight - totalHeight)/(alignItems.Count-1);
             for (int i = 0; i < alignItems.Count; i++)
             {
                 AlignItem item = alignItems[i];
@@ -865,7 +853,7 @@ namespace CalleVik.Utilities.AutoAlign {
                     // The shift builds up from the original, unmoved boxes. In the example, the
                     // middle item gets 3-2-2 = -1, so it moves up by 1 to 4..6. The next item then
                     // inherits that shift, which keeps the earlier gaps.
-                    currentHeigh += item.BoundBox.MinPoint.Y - forner.BoundBox.MaxPoint.Y - outstr;
+                    currentHeight += item.BoundBox.MinPoint.Y - preItem.BoundBox.MaxPoint.Y - unitSpace;
                     foreach (ObjectId id in item.ObjectIds)
                     {
                         var entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
@@ -878,11 +866,11 @@ namespace CalleVik.Utilities.AutoAlign {
                             continue;
                         }
                         entity.UpgradeOpen();
-                        entity.TransformBy(Matrix3d.Displacement(new Vector3d(0, -currentHeigh, 0).TransformBy(curUCS)));
+                        entity.TransformBy(Matrix3d.Displacement(new Vector3d(0, -currentHeight, 0).TransformBy(curUCS)));
                         entity.DowngradeOpen();
                     }
                 }
-                forner = item;
+                preItem = item;
             }
         }
 
@@ -894,24 +882,24 @@ namespace CalleVik.Utilities.AutoAlign {
         {
             //横向平均
             double totalWidth = 0;
-            AlignItem forner = null;
-            Extents3d tmpEx = alignItems[0].BoundBox;
+            AlignItem preItem = null;
+            Extents3d outerExt = alignItems[0].BoundBox;
             SortH();
             foreach (AlignItem item in alignItems)
             {
                 totalWidth += item.BoundBox.MaxPoint.X - item.BoundBox.MinPoint.X;
-                tmpEx.AddExtents(item.BoundBox);
+                outerExt.AddExtents(item.BoundBox);
             }
-            double holeWidth = tmpEx.MaxPoint.X - tmpEx.MinPoint.X;
+            double outerWidth = outerExt.MaxPoint.X - outerExt.MinPoint.X;
             // Example: boxes at 0..1, 2..3 and 9..10 give (10-3)/2 = 3.5 as the gap. The middle
             // item shifts by -(2-1-3.5) = +2.5.
-            double currentWidth = 0,outstr = (holeWidth - totalWidth) / (alignItems.Count - 1);
+            double currentWidth = 0,unitSpace = (outerWidth - totalWidth) / (alignItems.Count - 1);
             for (int i = 0; i < alignItems.Count; i++)
             {
                 AlignItem item = alignItems[i];
                 if (i != 0 && i < alignItems.Count - 1)
                 {
-                    currentWidth += item.BoundBox.MinPoint.X - forner.BoundBox.MaxPoint.X - outstr;
+                    currentWidth += item.BoundBox.MinPoint.X - preItem.BoundBox.MaxPoint.X - unitSpace;
                     foreach (ObjectId id in item.ObjectIds)
                     {
                         var entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
@@ -928,7 +916,7 @@ namespace CalleVik.Utilities.AutoAlign {
                         entity.DowngradeOpen();
                     }
                 }
-                forner = item;
+                preItem = item;
             }
         }
     }

@@ -23,7 +23,7 @@ namespace CalleVik.Utilities.AutoAlign
 
         /// <summary>
         /// Prompts for options until Exit or Escape, or after one option when runOnce is set. The
-        /// working set in list and the reference object persist across passes, so later options act
+        /// working set and the reference object persist across passes, so later options act
         /// on the same objects without reselecting.
         /// </summary>
         private static void RunAutoAlign(bool runOnce)
@@ -35,7 +35,7 @@ namespace CalleVik.Utilities.AutoAlign
             try
             {
                 ObjectId firstObjId = ObjectId.Null;
-                List<ObjectId> list = new List<ObjectId>();
+                List<ObjectId> workingSet = new List<ObjectId>();
                 PromptKeywordOptions promptKeywordOptions = new PromptKeywordOptions("\nEnter an option ");
                 promptKeywordOptions.Keywords.Add("Left");
                 promptKeywordOptions.Keywords.Add("Center");
@@ -54,7 +54,7 @@ namespace CalleVik.Utilities.AutoAlign
                 AutoAlignAction autoAlignAction = new AutoAlignAction(null, currentUserCoordinateSystem, _optDefault);
                 do
                 {
-                    string text = "";
+                    string resultFile = "";
                     // Reassigned every pass because each option changes _optDefault, so pressing
                     // Enter repeats the last action.
                     promptKeywordOptions.Keywords.Default = _optDefault;
@@ -80,7 +80,7 @@ namespace CalleVik.Utilities.AutoAlign
                                 // alignment or Pattern.
                                 foreach (ObjectId objectId in objectIds)
                                 {
-                                    if (list.Count != 0 && list.Contains(objectId))
+                                    if (workingSet.Count != 0 && workingSet.Contains(objectId))
                                     {
                                         continue;
                                     }
@@ -90,16 +90,16 @@ namespace CalleVik.Utilities.AutoAlign
                                 }
                                 if (objectIds.Length != 0)
                                 {
-                                    PromptPointResult promptPointResult = mdiActiveDocument.Editor.GetPoint("\nSpecify base point :");
-                                    if (promptPointResult.Status == PromptStatus.OK)
+                                    PromptPointResult basePoint = mdiActiveDocument.Editor.GetPoint("\nSpecify base point :");
+                                    if (basePoint.Status == PromptStatus.OK)
                                     {
                                         PromptPointOptions promptPointOptions = new PromptPointOptions("\nSpecify second point :")
                                         {
-                                            BasePoint = promptPointResult.Value,
+                                            BasePoint = basePoint.Value,
                                             UseBasePoint = true
                                         };
-                                        PromptPointResult promptPointResult2 = mdiActiveDocument.Editor.GetPoint(promptPointOptions);
-                                        if (promptPointResult2.Status == PromptStatus.OK)
+                                        PromptPointResult secondPoint = mdiActiveDocument.Editor.GetPoint(promptPointOptions);
+                                        if (secondPoint.Status == PromptStatus.OK)
                                         {
                                             // The mark brackets the move so the Undo option
                                             // reverts it in one step.
@@ -108,15 +108,15 @@ namespace CalleVik.Utilities.AutoAlign
                                             // The vector is turned into world coordinates; with a
                                             // UCS rotated 90° about Z, a drag of (10,0,0) becomes
                                             // (0,10,0).
-                                            Vector3d other = promptPointResult2.Value - promptPointResult.Value;
-                                            Matrix3d transform = Matrix3d.Displacement(other.TransformBy(currentUserCoordinateSystem));
+                                            Vector3d displacement = secondPoint.Value - basePoint.Value;
+                                            Matrix3d transform = Matrix3d.Displacement(displacement.TransformBy(currentUserCoordinateSystem));
                                             using (Transaction transaction = mdiActiveDocument.Database.TransactionManager.StartTransaction())
                                             {
                                                 foreach (AlignItem alignItem in alignItems)
                                                 {
-                                                    foreach (ObjectId current in alignItem.ObjectIds)
+                                                    foreach (ObjectId id in alignItem.ObjectIds)
                                                     {
-                                                        Entity entity = (Entity)transaction.GetObject(current, OpenMode.ForWrite);
+                                                        Entity entity = (Entity)transaction.GetObject(id, OpenMode.ForWrite);
                                                         if (entity != null)
                                                         {
                                                             entity.TransformBy(transform);
@@ -128,9 +128,9 @@ namespace CalleVik.Utilities.AutoAlign
                                             UndoMarks.EndUndoMark(mdiActiveDocument);
                                             // Reselects the whole working set so it stays
                                             // highlighted for the next option.
-                                            if (list.Count > 0)
+                                            if (workingSet.Count > 0)
                                             {
-                                                mdiActiveDocument.Editor.SetImpliedSelection(list.ToArray());
+                                                mdiActiveDocument.Editor.SetImpliedSelection(workingSet.ToArray());
                                             }
                                             _optDefault = "mOve";
                                         }
@@ -143,9 +143,9 @@ namespace CalleVik.Utilities.AutoAlign
                             // The working set is kept after undoing, so the next option still acts
                             // on the same objects.
                             UndoMarks.UndoLastCommand(mdiActiveDocument);
-                            if (list.Count > 0)
+                            if (workingSet.Count > 0)
                             {
-                                mdiActiveDocument.Editor.SetImpliedSelection(list.ToArray());
+                                mdiActiveDocument.Editor.SetImpliedSelection(workingSet.ToArray());
                             }
                             _optDefault = "Undo";
                         }
@@ -158,11 +158,11 @@ namespace CalleVik.Utilities.AutoAlign
                                 if (AutoAlignUtils.Loaded_iDwgBlock())
                                 {
                                     mdiActiveDocument.Editor.SetImpliedSelection(new ObjectId[0]);
-                                    AutoAlignUtils.SelectSimilarPattern(out text);
+                                    AutoAlignUtils.SelectSimilarPattern(out resultFile);
                                 }
                                 else
                                 {
-                                    text = "";
+                                    resultFile = "";
                                     mdiActiveDocument.Editor.WriteMessage("\nYou need to install the 'Express Pattern Find/Replace' app to use it (apps.autodesk.com)");
                                     return;
                                 }
@@ -175,44 +175,42 @@ namespace CalleVik.Utilities.AutoAlign
                                 bool runAlign = true;
                                 // The chosen keyword becomes the default for the next prompt.
                                 _optDefault = promptResult.StringResult;
-                                autoAlignAction.setTransParent(transaction, _optDefault);
+                                autoAlignAction.Reinitialize(transaction, _optDefault);
                                 if (string.Compare(promptResult.StringResult, "pattern", ignoreCase: true) == 0)
                                 {
                                     // Pattern replaces the working set with the groups read from
                                     // the file.
-                                    list.Clear();
-                                    if (File.Exists(text))
+                                    workingSet.Clear();
+                                    if (File.Exists(resultFile))
                                     {
-                                        string text2 = "";
-                                        List<AlignItem> list2 = new List<AlignItem>();
-                                        using (StreamReader streamReader = new StreamReader(text))
+                                        string line = "";
+                                        List<AlignItem> patternItems = new List<AlignItem>();
+                                        using (StreamReader streamReader = new StreamReader(resultFile))
                                         {
                                             // Each non-empty line is one group of ids written in
                                             // decimal and separated by ';', so "1234;5678" gives a
                                             // two-object group. A non-numeric field throws and
                                             // ends the command through the outer catch.
-                                            while ((text2 = streamReader.ReadLine()) != null)
+                                            while ((line = streamReader.ReadLine()) != null)
                                             {
-                                                if (string.IsNullOrEmpty(text2))
+                                                if (string.IsNullOrEmpty(line))
                                                 {
                                                     continue;
                                                 }
                                                 Extents3d extents = new Extents3d();
                                                 ObjectIdCollection objectIdCollection = new ObjectIdCollection();
-                                                string[] array2 = text2.Split(';');
-                                                foreach (string value in array2)
+                                                foreach (string value in line.Split(';'))
                                                 {
-                                                    IntPtr value2 = new IntPtr(Convert.ToInt64(value));
-                                                    ObjectId objectId2 = new ObjectId(value2);
+                                                    ObjectId memberId = new ObjectId(new IntPtr(Convert.ToInt64(value)));
                                                     // Ids not valid in this session are dropped; a line
                                                     // with none valid still adds an empty group.
-                                                    if (objectId2.IsValid)
+                                                    if (memberId.IsValid)
                                                     {
-                                                        objectIdCollection.Add(objectId2);
-                                                        list.Add(objectId2);
+                                                        objectIdCollection.Add(memberId);
+                                                        workingSet.Add(memberId);
                                                         Extents3d boundbox = new Extents3d();
-                                                        Entity entity2 = transaction.GetObject(objectId2, OpenMode.ForRead) as Entity;
-                                                        if (autoAlignAction.GetBoundBox(entity2, ref boundbox))
+                                                        Entity entity = transaction.GetObject(memberId, OpenMode.ForRead) as Entity;
+                                                        if (autoAlignAction.GetBoundBox(entity, ref boundbox))
                                                         {
                                                             // The first member's box starts the group's
                                                             // extents, which then grow to the union of its
@@ -224,11 +222,11 @@ namespace CalleVik.Utilities.AutoAlign
                                                         }
                                                     }
                                                 }
-                                                list2.Add(new AlignItem(objectIdCollection, extents));
+                                                patternItems.Add(new AlignItem(objectIdCollection, extents));
                                             }
                                         }
-                                        autoAlignAction.appendItems(list2);
-                                        mdiActiveDocument.Editor.SetImpliedSelection(list.ToArray());
+                                        autoAlignAction.appendItems(patternItems);
+                                        mdiActiveDocument.Editor.SetImpliedSelection(workingSet.ToArray());
                                         mdiActiveDocument.Editor.Regen();
                                         // Pattern only loads and highlights the groups; alignment
                                         // happens on the next option, which finds the working set
@@ -240,28 +238,27 @@ namespace CalleVik.Utilities.AutoAlign
                                 {
                                     // Only the first alignment prompts for objects; later ones
                                     // reuse the working set.
-                                    if (list.Count == 0)
+                                    if (workingSet.Count == 0)
                                     {
-                                        PromptSelectionResult selection2 = mdiActiveDocument.Editor.GetSelection();
-                                        if (selection2.Status == PromptStatus.OK)
+                                        PromptSelectionResult selection = mdiActiveDocument.Editor.GetSelection();
+                                        if (selection.Status == PromptStatus.OK)
                                         {
-                                            ObjectId[] objectIds2 = selection2.Value.GetObjectIds();
+                                            ObjectId[] pickedIds = selection.Value.GetObjectIds();
                                             // A single pick becomes the reference object and is
-                                            // kept out of list here; it is added back just before
+                                            // kept out of the working set; it is added back just before
                                             // Run. Cancelling the second prompt ends the command.
-                                            if (objectIds2.Length == 1)
+                                            if (pickedIds.Length == 1)
                                             {
-                                                firstObjId = objectIds2[0];
+                                                firstObjId = pickedIds[0];
                                                 mdiActiveDocument.Editor.WriteMessage("\nSelect the remaining entities: ");
-                                                PromptSelectionResult selection3 = mdiActiveDocument.Editor.GetSelection();
-                                                if (selection3.Status == PromptStatus.OK)
+                                                PromptSelectionResult remainingSelection = mdiActiveDocument.Editor.GetSelection();
+                                                if (remainingSelection.Status == PromptStatus.OK)
                                                 {
-                                                    ObjectId[] objectIds3 = selection3.Value.GetObjectIds();
-                                                    foreach (ObjectId objectId3 in objectIds3)
+                                                    foreach (ObjectId remainingId in remainingSelection.Value.GetObjectIds())
                                                     {
-                                                        if (firstObjId != objectId3)
+                                                        if (firstObjId != remainingId)
                                                         {
-                                                            list.Add(objectId3);
+                                                            workingSet.Add(remainingId);
                                                         }
                                                     }
                                                 }
@@ -272,16 +269,15 @@ namespace CalleVik.Utilities.AutoAlign
                                             }
                                             else
                                             {
-                                                ObjectId[] array4 = objectIds2;
-                                                foreach (ObjectId item in array4)
+                                                foreach (ObjectId item in pickedIds)
                                                 {
-                                                    list.Add(item);
+                                                    workingSet.Add(item);
                                                 }
                                             }
                                         }
-                                        autoAlignAction.appendIds(list);
+                                        autoAlignAction.appendIds(workingSet);
                                     }
-                                    else if (list.Count > 0)
+                                    else if (workingSet.Count > 0)
                                     {
                                         // The working set is already present, so no selection
                                         // prompt is shown.
@@ -294,10 +290,10 @@ namespace CalleVik.Utilities.AutoAlign
                                     // firstObjId is kept across passes, and the Contains check
                                     // stops it being added twice. It stays Null when the first
                                     // pick held several objects.
-                                    if (!firstObjId.IsNull && !list.Contains(firstObjId))
+                                    if (!firstObjId.IsNull && !workingSet.Contains(firstObjId))
                                     {
                                         autoAlignAction.appendId(firstObjId);
-                                        list.Add(firstObjId);
+                                        workingSet.Add(firstObjId);
                                     }
                                     if (autoAlignAction.Run(firstObjId))
                                     {
@@ -306,7 +302,7 @@ namespace CalleVik.Utilities.AutoAlign
                                     UndoMarks.EndUndoMark(mdiActiveDocument);
                                     // Reselects the working set so the next option or Move sees it
                                     // highlighted.
-                                    mdiActiveDocument.Editor.SetImpliedSelection(list.ToArray());
+                                    mdiActiveDocument.Editor.SetImpliedSelection(workingSet.ToArray());
                                     mdiActiveDocument.Editor.Regen();
                                 }
                             }
