@@ -9,8 +9,7 @@ namespace CalleVik.Utilities.AutoAlign
 
 		public static bool Loaded_iDwgBlock()
 		{
-			string text = IDwgBlockModuleName;
-			IntPtr moduleHandle = AutoAlignUtils.GetModuleHandle(text);
+			IntPtr moduleHandle = AutoAlignUtils.GetModuleHandle(IDwgBlockModuleName);
 
 			return moduleHandle != IntPtr.Zero;
 		}

@@ -8,12 +8,12 @@ internal class UndoMarks
     /// </summary>
     internal static void BeginUndoMark(Document document)
     {
-        bool flag = Autodesk.AutoCAD.Internal.Utils.SetUndoMark(true);
+        Autodesk.AutoCAD.Internal.Utils.SetUndoMark(true);
     }
 
     internal static void EndUndoMark(Document document)
     {
-        bool flag = Autodesk.AutoCAD.Internal.Utils.SetUndoMark(false);
+        Autodesk.AutoCAD.Internal.Utils.SetUndoMark(false);
     }
 
     internal static void UndoLastCommand(Document document)

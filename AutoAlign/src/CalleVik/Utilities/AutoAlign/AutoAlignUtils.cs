@@ -5,7 +5,7 @@ namespace CalleVik.Utilities.AutoAlign
     public class AutoAlignUtils
     {
 
-        private const string utilFilename = "IDWGBLOCK2025X.ARX";
+        private const string IDwgBlockModuleName = "IDWGBLOCK2025X.ARX";
 
         [DllImport("KERNEL32.DLL", EntryPoint = "GetModuleHandle", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = false, CallingConvention = CallingConvention.StdCall)]
         public static extern System.IntPtr GetModuleHandle([MarshalAs(UnmanagedType.LPWStr)] string lpModuleName);
@@ -14,7 +14,7 @@ namespace CalleVik.Utilities.AutoAlign
         /// The native side returns ret as a BSTR, which the marshaller copies into a managed
         /// string.
         /// </summary>
-        [DllImport(utilFilename, EntryPoint = "selectSimilarPattern", CallingConvention = CallingConvention.StdCall)]
+        [DllImport(IDwgBlockModuleName, EntryPoint = "selectSimilarPattern", CallingConvention = CallingConvention.StdCall)]
         public static extern int selectSimilarPattern([MarshalAs(UnmanagedType.BStr)] out string ret);
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace CalleVik.Utilities.AutoAlign
         /// </summary>
         public static bool Loaded_iDwgBlock()
         {
-            if (GetModuleHandle(utilFilename) == System.IntPtr.Zero)
+            if (GetModuleHandle(IDwgBlockModuleName) == System.IntPtr.Zero)
             {
                 return false;
             }
