@@ -177,7 +177,7 @@ namespace CalleVik.Utilities.AutoAlign
             polyLine.AddVertexAt(0, new Point2d(ext.MaxPoint.X, ext.MaxPoint.Y), 0, 0, 0);
             polyLine.AddVertexAt(0, new Point2d(ext.MaxPoint.X, ext.MinPoint.Y), 0, 0, 0);
             polyLine.Closed = true;
-            ObjectId result = ((BlockTableRecord)_tr.GetObject(ownerId, OpenMode.ForWrite)).AppendEntity(polyLine);
+            ((BlockTableRecord)_tr.GetObject(ownerId, OpenMode.ForWrite)).AppendEntity(polyLine);
             _tr.AddNewlyCreatedDBObject(polyLine, true);
         }
 
@@ -203,7 +203,7 @@ namespace CalleVik.Utilities.AutoAlign
                 {
                     foreach (ObjectId id in btr)
                     {
-                        using (DBObject itmOb = _tr.GetObject(id, OpenMode.ForRead) as DBObject)
+                        using (DBObject itmOb = _tr.GetObject(id, OpenMode.ForRead))
                         {
                             Entity btrEnt = itmOb as Entity;
                             if (btrEnt == null || !btrEnt.Visible)
@@ -333,8 +333,7 @@ namespace CalleVik.Utilities.AutoAlign
 
             // The boxes are kept in UCS, so they are taken through the inverse UCS matrix. Each
             // Run method maps its UCS displacement back with _ucsMat.
-            Matrix3d toWcs = _ucsMat.Inverse();
-            boundBox.TransformBy(toWcs);
+            boundBox.TransformBy(_ucsMat.Inverse());
 
             return true;
         }
@@ -399,9 +398,8 @@ namespace CalleVik.Utilities.AutoAlign
 
             foreach (AlignItem item in _allItems)
             {
-                double standContent = standY;
                 // A positive translate moves the item up so that its top matches standY.
-                double translate = standContent - item.BoundBox.MaxPoint.Y;
+                double translate = standY - item.BoundBox.MaxPoint.Y;
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
@@ -450,8 +448,7 @@ namespace CalleVik.Utilities.AutoAlign
 
             foreach (AlignItem item in _allItems)
             {
-                double standContent = centerX;
-                double translate = standContent - ((item.BoundBox.MaxPoint.X + item.BoundBox.MinPoint.X) / 2);
+                double translate = centerX - ((item.BoundBox.MaxPoint.X + item.BoundBox.MinPoint.X) / 2);
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
@@ -491,8 +488,7 @@ namespace CalleVik.Utilities.AutoAlign
 
             foreach (AlignItem item in _allItems)
             {
-                double standContent = standY;
-                double translate = standContent - item.BoundBox.MinPoint.Y;
+                double translate = standY - item.BoundBox.MinPoint.Y;
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
@@ -532,8 +528,7 @@ namespace CalleVik.Utilities.AutoAlign
             //左侧对齐，需要将每一个实体沿X正向移动至移动边界X值等于左边界
             foreach (AlignItem item in _allItems)
             {
-                double standContent = standX;
-                double translate = standContent - item.BoundBox.MinPoint.X;
+                double translate = standX - item.BoundBox.MinPoint.X;
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
@@ -582,8 +577,7 @@ namespace CalleVik.Utilities.AutoAlign
 
             foreach (AlignItem item in _allItems)
             {
-                double standContent = middleY;
-                double translate = standContent - ((item.BoundBox.MaxPoint.Y + item.BoundBox.MinPoint.Y) / 2);
+                double translate = middleY - ((item.BoundBox.MaxPoint.Y + item.BoundBox.MinPoint.Y) / 2);
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
@@ -623,9 +617,8 @@ namespace CalleVik.Utilities.AutoAlign
 
             foreach (AlignItem item in _allItems)
             {
-                double standContent = standX;
                 // A negative translate moves the item left so that its right edge matches standX.
-                double translate = standContent - item.BoundBox.MaxPoint.X;
+                double translate = standX - item.BoundBox.MaxPoint.X;
 
                 foreach (ObjectId id in item.ObjectIds)
                 {
