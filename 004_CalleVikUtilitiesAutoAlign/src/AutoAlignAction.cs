@@ -274,7 +274,7 @@ namespace CalleVik.Utilities.AutoAlign
             plExt.AddVertexAt(0, new Point2d(ext.MaxPoint.X, ext.MinPoint.Y), 0, 0, 0);
             plExt.Closed = true;
 
-            ObjectId outId = (_tr.GetObject(ownerId, OpenMode.ForWrite) as BlockTableRecord).AppendEntity(plExt);
+            (_tr.GetObject(ownerId, OpenMode.ForWrite) as BlockTableRecord).AppendEntity(plExt);
             _tr.AddNewlyCreatedDBObject(plExt, true);
         }
 
@@ -291,7 +291,7 @@ namespace CalleVik.Utilities.AutoAlign
                 BlockReference blockRef = dbEnt as BlockReference;
                 // mat accumulates the nested block transforms. Children are measured in the
                 // coordinates of the outermost reference.
-                Matrix3d mat1 = mat * blockRef.BlockTransform;
+                Matrix3d blockMat = mat * blockRef.BlockTransform;
                 using (BlockTableRecord blockDef = _tr.GetObject(blockRef.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord)
                 {
                     foreach (ObjectId id in blockDef)
@@ -311,7 +311,7 @@ namespace CalleVik.Utilities.AutoAlign
                                     continue;
                             }
 
-                            _getBlockExtents(ent, ref ext, ref mat1);
+                            _getBlockExtents(ent, ref ext, ref blockMat);
                         }
                     }
                 }
@@ -325,7 +325,7 @@ namespace CalleVik.Utilities.AutoAlign
                             if (!attRef.Invisible && attRef.Visible)
                             {
                                 // Attribute references already sit in the reference's own space,
-                                // so they use the outer mat and not mat1.
+                                // so they use the outer mat and not blockMat.
                                 _getBlockExtents(attRef, ref ext, ref mat);
                             }
                         }
@@ -509,8 +509,7 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MaxPoint;
-                        maxY = pt.Y;
+                        maxY = boundBox.MaxPoint.Y;
                     }
                 }
             }
@@ -518,11 +517,9 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MaxPoint;
-                    if (pt.Y > maxY)
+                    if (item.BoundBox.MaxPoint.Y > maxY)
                     {
-                        pt = item.BoundBox.MaxPoint;
-                        maxY = pt.Y;
+                        maxY = item.BoundBox.MaxPoint.Y;
                     }
                 }
             }
@@ -569,10 +566,8 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MinPoint;
-                        minX = pt.X;
-                        pt = boundBox.MaxPoint;
-                        maxX = pt.X;
+                        minX = boundBox.MinPoint.X;
+                        maxX = boundBox.MaxPoint.X;
                     }
                 }
             }
@@ -580,18 +575,14 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MinPoint;
-                    if (pt.X < minX)
+                    if (item.BoundBox.MinPoint.X < minX)
                     {
-                        pt = item.BoundBox.MinPoint;
-                        minX = pt.X;
+                        minX = item.BoundBox.MinPoint.X;
                     }
 
-                    pt = item.BoundBox.MaxPoint;
-                    if (pt.X > maxX)
+                    if (item.BoundBox.MaxPoint.X > maxX)
                     {
-                        pt = item.BoundBox.MaxPoint;
-                        maxX = pt.X;
+                        maxX = item.BoundBox.MaxPoint.X;
                     }
                 }
             }
@@ -635,8 +626,7 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MinPoint;
-                        minY = pt.Y;
+                        minY = boundBox.MinPoint.Y;
                     }
                 }
             }
@@ -644,11 +634,9 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MinPoint;
-                    if (pt.Y < minY)
+                    if (item.BoundBox.MinPoint.Y < minY)
                     {
-                        pt = item.BoundBox.MinPoint;
-                        minY = pt.Y;
+                        minY = item.BoundBox.MinPoint.Y;
                     }
                 }
             }
@@ -688,8 +676,7 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MinPoint;
-                        minX = pt.X;
+                        minX = boundBox.MinPoint.X;
                     }
                 }
             }
@@ -697,11 +684,9 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MinPoint;
-                    if (pt.X < minX)
+                    if (item.BoundBox.MinPoint.X < minX)
                     {
-                        pt = item.BoundBox.MinPoint;
-                        minX = pt.X;
+                        minX = item.BoundBox.MinPoint.X;
                     }
                 }
             }
@@ -742,10 +727,8 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MaxPoint;
-                        maxY = pt.Y;
-                        pt = boundBox.MinPoint;
-                        minY = pt.Y;
+                        maxY = boundBox.MaxPoint.Y;
+                        minY = boundBox.MinPoint.Y;
                     }
                 }
             }
@@ -753,18 +736,14 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MaxPoint;
-                    if (pt.Y > maxY)
+                    if (item.BoundBox.MaxPoint.Y > maxY)
                     {
-                        pt = item.BoundBox.MaxPoint;
-                        maxY = pt.Y;
+                        maxY = item.BoundBox.MaxPoint.Y;
                     }
 
-                    pt = item.BoundBox.MinPoint;
-                    if (pt.Y < minY)
+                    if (item.BoundBox.MinPoint.Y < minY)
                     {
-                        pt = item.BoundBox.MinPoint;
-                        minY = pt.Y;
+                        minY = item.BoundBox.MinPoint.Y;
                     }
                 }
             }
@@ -808,8 +787,7 @@ namespace CalleVik.Utilities.AutoAlign
                     Entity ent = _tr.GetObject(standId, OpenMode.ForRead) as Entity;
                     if (GetBoundBox(ent, ref boundBox))
                     {
-                        Point3d pt = boundBox.MaxPoint;
-                        maxX = pt.X;
+                        maxX = boundBox.MaxPoint.X;
                     }
                 }
             }
@@ -817,11 +795,9 @@ namespace CalleVik.Utilities.AutoAlign
             {
                 foreach (AlignItem item in _alignItems)
                 {
-                    Point3d pt = item.BoundBox.MaxPoint;
-                    if (pt.X > maxX)
+                    if (item.BoundBox.MaxPoint.X > maxX)
                     {
-                        pt = item.BoundBox.MaxPoint;
-                        maxX = pt.X;
+                        maxX = item.BoundBox.MaxPoint.X;
                     }
                 }
             }
